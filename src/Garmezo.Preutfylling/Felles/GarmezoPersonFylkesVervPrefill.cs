@@ -1,0 +1,12 @@
+namespace Garmezo.Preutfylling.Felles
+{
+    /// <summary>
+    /// Felter for "Garmezo.Person.FylkesVerv"
+    /// </summary>
+    public enum GarmezoPersonFylkesVervOutput
+    {
+        FylkesVerv,
+        FylkesVervKode,
+        FylkesVervNavn
+    }
+}

@@ -1,0 +1,15 @@
+namespace Garmezo.Preutfylling.Felles
+{
+    /// <summary>
+    /// Felter for "Garmezo.Person.HistoriskKommune"
+    /// </summary>
+    public enum GarmezoPersonHistoriskKommuneOutput
+    {
+        HistoriskKommune,
+        KommuneKode,
+        KommuneNavn,
+        FylkeNavn,
+        FraÅr,
+        TilÅr
+    }
+}

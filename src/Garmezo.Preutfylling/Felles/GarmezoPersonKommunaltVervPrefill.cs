@@ -1,0 +1,12 @@
+namespace Garmezo.Preutfylling.Felles
+{
+    /// <summary>
+    /// Felter for "Garmezo.Person.KommunaltVerv"
+    /// </summary>
+    public enum GarmezoPersonKommunaltVervOutput
+    {
+        KomVerv,
+        KomVervKode,
+        KomVervNavn
+    }
+}

@@ -1,0 +1,41 @@
+using Common.Logging;
+using eDocument;
+using Newtonsoft.Json.Linq;
+using System.Drawing.Design;
+using System.Threading.Tasks;
+using System.Net.Http;
+using System;
+using eDocument.Controls;
+using eDocument.Integration.Prefill;
+using System.Web.Configuration;
+using System.Web;
+using eDocument.Core.Common;
+
+namespace Garmezo.Preutfylling.Felles {
+    [Serializable]
+    [CustomFieldAttribute("Garmezo_Felles_OffentligVervNivaa", typeof(GarmezoPersonOffentligVervNivaaPropertyGridObject))]
+    public class GarmezoPersonOffentligVervNivaaPrefill : NoInputPrefillIntegrationBase<GarmezoPersonOffentligVervNivaaOutput> {
+        private static readonly ILog Log = LogManager.GetLogger<GarmezoPersonOffentligVervNivaaPrefill>();
+        public async override Task Trigger(PrefillIntegrationContext context) {
+            string baseApi = WebConfigurationManager.AppSettings["EposApiBaseUrl"];
+            string url = baseApi+"SkjemaData/Felles/OffentligVervNivaa";
+
+            Log.Debug("Trigger() start - kaller: " + url);
+
+            using (var httpClient = new HttpClient()) {
+                httpClient.DefaultRequestHeaders.Add("User-Agent", "Mozilla/5.0 (Windows NT 6.1; Win64; x64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/58.0.3029.110 Safari/537.36");
+                string response = await httpClient.GetStringAsync(new Uri(url));
+                JArray listObjects = JArray.Parse(response);
+                foreach (var obj in listObjects) {
+                    var row = AddRow(GarmezoPersonOffentligVervNivaaOutput.OffentligVervNivaa, context);
+                    if (row == null) continue;	
+				
+                    SetOutputValue(GarmezoPersonOffentligVervNivaaOutput.OffentligVervNivaaKode, obj["offNivaaKode"].ToString(), context, row);
+                    SetOutputValue(GarmezoPersonOffentligVervNivaaOutput.OffentligVervNivaaNavn, obj["offNivaaNavn"].ToString(), context, row);
+                row.SetInitialState(context.Model);
+                }
+                Log.Debug($"Trigger() slutt - Count: {listObjects.Count}");
+            }
+        }
+    }
+}

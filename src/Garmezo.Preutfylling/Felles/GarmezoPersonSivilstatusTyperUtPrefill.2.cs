@@ -1,0 +1,12 @@
+namespace Garmezo.Preutfylling.Felles
+{
+    /// <summary>
+    /// Felter for "Garmezo.Person.SivilstatusTyperUt"
+    /// </summary>
+    public enum GarmezoPersonSivilstatusTyperUtOutput
+    {
+        SivilstatusType,
+        Utstatus,
+        Visning
+    }
+}

@@ -1,0 +1,12 @@
+namespace Garmezo.Preutfylling.Felles
+{
+    /// <summary>
+    /// Felter for "Garmezo.Person.StillingsTyper"
+    /// </summary>
+    public enum GarmezoPersonStillingsTyperOutput
+    {
+        StillingsType,
+        StillingsTypeKode,
+        StillingsTypeNavn
+    }
+}

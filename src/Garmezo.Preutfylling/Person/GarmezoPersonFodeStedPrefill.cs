@@ -1,0 +1,12 @@
+namespace Garmezo.Preutfylling.Person
+{
+    /// <summary>
+    /// Felter for "Garmezo.Person.FodeSted"
+    /// </summary>
+    public enum GarmezoPersonFodeStedOutput
+    {
+        FodeKommuneKode,
+        FodeKommuneNavn,
+        FodeStedNavn
+    }
+}

@@ -1,0 +1,113 @@
+using eDocument.Controls;
+using eDocument.Integration.Prefill;
+
+using Newtonsoft.Json.Linq;
+
+using System.ComponentModel;
+using System.Drawing.Design;
+using System.Linq;
+using System.Threading.Tasks;
+
+using Common.Logging;
+
+namespace Garmezo.Preutfylling.NPOS
+{
+    [global::System.Serializable]
+    [CustomField("NPOS_BiografiFagbrever_MultipleInput_List", typeof(GarmezoBiografiFagbreverMultipleInputPrefill.PropertyGridObject))]
+    public class GarmezoBiografiFagbreverMultipleInputPrefill : NposPrefill<GarmezoBiografiFagbreverMultipleInputPrefill.PrefillInputData, GarmezoBiografiFagbreverMultipleInputPrefill.PrefillOutputData>
+    {
+        private static readonly ILog Log = LogManager.GetLogger<GarmezoBiografiFagbreverMultipleInputPrefill>();
+
+        public class PropertyGridObject : eDocument.Controls.PropertyGridObjectBase<GarmezoBiografiFagbreverMultipleInputPrefill>
+        {
+            [Category("Preutfylling")]
+            [Description("Feltet som utløser preutfylling av data (i.e. oppslagsfeltet).")]
+            [Editor(typeof(MultipleSourceFieldEditor<PrefillInputData>), typeof(UITypeEditor))]
+            public System.Collections.Generic.List<PrefillIntegrationInputField<PrefillInputData>> InputFields
+            {
+                get { return PrefillIntegration.InputFields; }
+                set { PrefillIntegration.InputFields = value; }
+            }
+            [Category("Preutfylling")]
+            [Description("Angir hvilke felter som skal preutfylles og med hvilke data")]
+            [Editor(typeof(OutputFieldEditor<PrefillOutputData>), typeof(UITypeEditor))]
+            public new System.Collections.Generic.List<PrefillIntegrationOutputField<PrefillOutputData>> OutputFields { get { return PrefillIntegration.OutputFields; } set { PrefillIntegration.OutputFields = value; } }
+        }
+
+        public enum PrefillInputData
+        {
+            EmployeeId,
+            TestEmployeeId
+        }
+
+        public enum PrefillOutputData
+        {
+            Fagbrev,
+            [Unique]
+            [ValueType(typeof(string))]
+            Id,
+            [Description("Utdannelse")]
+            [ValueType(typeof(string))]
+            Utdannelse,
+            [Description("Dato fra")]
+            [ValueType(typeof(string))]
+            DatoFra,
+            [Description("Dato til")]
+            [ValueType(typeof(string))]
+            DatoTil,
+            [Description("Hovedyrke")]
+            [ValueType(typeof(string))]
+            Tilleggsopplysninger,
+            [Description("Sortering")]
+            [ValueType(typeof(string))]
+            Sortering
+        }
+
+
+        public override async Task Trigger(PrefillIntegrationContext context)
+        {
+            //---------//
+            //HENT DATA//
+            //---------//
+            var userId = this.GetInputValue(PrefillInputData.EmployeeId, context);
+
+            var testUserId = this.GetInputValue(PrefillInputData.TestEmployeeId, context);
+            if (!string.IsNullOrEmpty(testUserId))
+                userId = testUserId;
+
+            if (string.IsNullOrEmpty(userId))
+            {
+                return;
+            }
+
+            dynamic responseObj = await this.GetNposBiografi(context, userId);
+
+            //Utdanning
+            JObject fagbrevinfo = responseObj?.GetValue("utdanninger") as JObject;
+            JToken fagbrever = fagbrevinfo?.GetValue("fagbrev");
+
+            if (fagbrever == null) return;
+
+            //Vise data i matrisen
+            foreach (JToken item in fagbrever)
+            {
+                var row = this.AddRow(PrefillOutputData.Fagbrev, context);
+                if (row == null)
+                {
+                    continue;
+                }
+
+                Log.Debug($"Setter fagbrav list, År ...: " + item["Aar"] + "");
+                this.SetOutputValue(PrefillOutputData.Id, item["id"].ToString(), context, row);
+                this.SetOutputValue(PrefillOutputData.Utdannelse, item["utdannelse"].ToString(), context, row);
+                this.SetOutputValue(PrefillOutputData.DatoFra, item["fraAar"].ToString(), context, row);
+                this.SetOutputValue(PrefillOutputData.DatoTil, item["tilAar"].ToString(), context, row);
+                this.SetOutputValue(PrefillOutputData.Tilleggsopplysninger, item["tilleggsopplysninger"].ToString(), context, row);
+                this.SetOutputValue(PrefillOutputData.Sortering, item["sortering"].ToString(), context, row);
+                row.SetInitialState(context.Model);
+            } // end foreach
+
+            Log.Debug("Trigger() slutt - Count: " + fagbrever.ToList().Count);
+        } //end Trigger
+    }
+}

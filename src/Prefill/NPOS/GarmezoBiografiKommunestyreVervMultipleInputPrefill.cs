@@ -1,0 +1,96 @@
+using System;
+using System.ComponentModel;
+using System.Drawing.Design;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+using Common.Logging;
+
+using Newtonsoft.Json.Linq;
+
+using eDocument.Controls;
+using eDocument.Integration.Prefill;
+using System.Linq;
+
+namespace Garmezo.Preutfylling.NPOS
+{
+	[Serializable]
+	[CustomField("NPOS_BiografiKommunestyreVerv_MultipleInput_List", typeof(PropertyGridObject))]
+	public class GarmezoBiografiKommunestyreVervMultipleInputPrefill : NposPrefill<GarmezoBiografiKommunestyreVervMultipleInputPrefill.PrefillInputData, GarmezoBiografiKommunestyreVervMultipleInputPrefill.PrefillOutputData>
+	{
+		public enum PrefillInputData
+		{
+			EmployeeId,
+			TestEmployeeId
+		}
+
+		public enum PrefillOutputData
+		{
+			KommunestyreVerv,
+			Id,
+			DatoFra,
+			DatoTil,
+			Tilleggsopplysninger,
+			Sortering,
+			KommuneId,
+			KommunestillingstypeId,
+			KommuneInstitusjonId,
+			FylkeKommunePeriodeId
+		}
+
+		public override async Task Trigger(PrefillIntegrationContext context)
+		{
+			var userId = GetInputValue(PrefillInputData.EmployeeId, context);
+
+			var testUserId = GetInputValue(PrefillInputData.TestEmployeeId, context);
+			if (!string.IsNullOrEmpty(testUserId))
+			{
+				userId = testUserId;
+			}
+
+			if (string.IsNullOrEmpty(userId))
+			{
+				return;
+			}
+
+      var responseObj = await GetNposBiografi(context, userId);
+			var kommunestyreVerv = responseObj?.GetValue("kommuneverv");
+			if (kommunestyreVerv == null) return;
+			
+			foreach (var rs in kommunestyreVerv)
+      {
+				var row = AddRow(PrefillOutputData.KommunestyreVerv, context);
+				if (row == null)
+				{
+					continue;
+				}
+
+				Log.Debug("Setter kommunestyreVerv list ...: " + rs["fraAar"]?.ToString());
+
+        SetOutputValue(PrefillOutputData.Id, rs["id"].ToString(), context, row);
+        SetOutputValue(PrefillOutputData.DatoFra, rs["fraAar"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.DatoTil, rs["tilAar"].ToString(), context, row);
+        SetOutputValue(PrefillOutputData.Tilleggsopplysninger, rs["tilleggsopplysninger"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.Sortering, rs["sortering"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.KommuneId, rs["kommuneId"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.KommunestillingstypeId, rs["kommunestillingstypeId"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.KommuneInstitusjonId, rs["kommuneInstitusjonId"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.FylkeKommunePeriodeId, rs["fylkeKommunePeriodeId"].ToString(), context, row);
+				row.SetInitialState(context.Model);
+      }
+      Log.Debug("Trigger() slutt - kommuneverv - Count: " + kommunestyreVerv.ToList().Count().ToString());
+
+    }
+
+    private static readonly ILog Log = LogManager.GetLogger<GarmezoBiografiKommunestyreVervMultipleInputPrefill>();
+
+    public class PropertyGridObject : PropertyGridObjectBase<GarmezoBiografiKommunestyreVervMultipleInputPrefill>
+		{
+			[Category("Preutfylling"), Description("Feltet som utløser preutfylling av data (i.e. oppslagsfeltet)."), Editor(typeof(MultipleSourceFieldEditor<PrefillInputData>), typeof(UITypeEditor))]
+			public List<PrefillIntegrationInputField<PrefillInputData>> InputFields { get => PrefillIntegration.InputFields; set => PrefillIntegration.InputFields = value; }
+
+			[Category("Preutfylling"), Description("Angir hvilke felter som skal preutfylles og med hvilke data"), Editor(typeof(OutputFieldEditor<PrefillOutputData>), typeof(UITypeEditor))]
+			public List<PrefillIntegrationOutputField<PrefillOutputData>> OutputFields { get => PrefillIntegration.OutputFields; set => PrefillIntegration.OutputFields = value; }
+		}
+	}
+}
