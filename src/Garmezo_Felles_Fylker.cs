@@ -35,12 +35,12 @@ namespace Garmezo.Preutfylling.Felles
                 foreach (var obj in listObjects)
                 {
                     var row = AddRow(GarmezoPersonFylkerOutput.Fylke, context);
-                    SetOutputValue(GarmezoPersonFylkerOutput.FylkeNmr, obj["fylkesnr"].ToString(), context, row);
                     if (row == null)
                     {
                         continue;
                     }
 
+                    SetOutputValue(GarmezoPersonFylkerOutput.FylkeNmr, obj["fylkesnr"].ToString(), context, row);
                     SetOutputValue(GarmezoPersonFylkerOutput.FylkeKode, obj["fylkeKode"].ToString(), context, row);
                     SetOutputValue(GarmezoPersonFylkerOutput.FylkeNavn, obj["kommuneNavn"].ToString(), context, row);
                     row.SetInitialState(context.Model);

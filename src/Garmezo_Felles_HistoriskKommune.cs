@@ -42,7 +42,7 @@ namespace Garmezo.Preutfylling.Felles
 
                     SetOutputValue(GarmezoPersonHistoriskKommuneOutput.KommuneKode, obj["kommuneKode"].ToString(), context, row);
                     SetOutputValue(GarmezoPersonHistoriskKommuneOutput.KommuneNavn, obj["kommuneNavn"].ToString(), context, row);
-                    SetOutputValue(GarmezoPersonHistoriskKommuneOutput.KommuneNavn, obj["fylkeNavn"].ToString(), context, row);
+                    SetOutputValue(GarmezoPersonHistoriskKommuneOutput.FylkeNavn, obj["fylkeNavn"].ToString(), context, row);
                     SetOutputValue(GarmezoPersonHistoriskKommuneOutput.FraÅr, obj["fraaar"].ToString(), context, row);
                     SetOutputValue(GarmezoPersonHistoriskKommuneOutput.TilÅr, obj["tilaar"].ToString(), context, row);
                     row.SetInitialState(context.Model);

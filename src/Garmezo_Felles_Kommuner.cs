@@ -42,7 +42,7 @@ namespace Garmezo.Preutfylling.Felles
 
                         SetOutputValue(GarmezoPersonKommunerOutput.KommuneKode, obj["kommuneKode"].ToString(), context, row);
                         SetOutputValue(GarmezoPersonKommunerOutput.KommuneNavn, obj["kommuneNavn"].ToString(), context, row);
-                        SetOutputValue(GarmezoPersonKommunerOutput.KommuneNavn, obj["fylkeNavn"].ToString(), context, row);
+                        SetOutputValue(GarmezoPersonKommunerOutput.FylkeNavn, obj["fylkeNavn"].ToString(), context, row);
                         row.SetInitialState(context.Model);
                     }
 

@@ -8,6 +8,6 @@ namespace Garmezo.Preutfylling.Felles
         Kommune,
         KommuneKode,
         KommuneNavn,
-        FylkeNavn = KommuneNavn
+        FylkeNavn
     }
 }
