@@ -66,10 +66,14 @@ namespace Garmezo.Preutfylling.Example
                     foreach (var hook in Save(words[0], Fields(words.Skip(1)), !existing))
                         Console.WriteLine("PostSave: " + hook);
                     return 0;
+                case "employeeid" when words.Count > 0:
+                    Console.WriteLine(Helper.GetEmployeeId(words[0]) ?? "(ingen)");
+                    return 0;
                 default:
                     Console.Error.WriteLine("Bruk: prefill NAME [Field=Value ...] [--user DOMAIN\\initials] [--id \"kandidatId|globalPersonId\"]");
                     Console.Error.WriteLine("     action NAME --xml FILE [--pdf FILE] [--attachment FILE ...] [--ref REFERENCENUMBER] [Property=Value ...]");
                     Console.Error.WriteLine("     save FORMID [Field=Value ...] [--existing]");
+                    Console.Error.WriteLine("     employeeid INITIALS");
                     return 2;
             }
         }

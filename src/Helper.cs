@@ -11,9 +11,9 @@ namespace Garmezo.Preutfylling
     {
         public static string GetEmployeeId(string initials)
         {
-            string ldapServerPath = @"LDAP://directory.example";
-            string ldapUsername = @"ORG\svc_directory";
-            string ldapPassword = @"<LDAP_PASSWORD>";
+            string ldapServerPath = Properties.Settings.Default.ldapServerPath;
+            string ldapUsername = Properties.Settings.Default.ldapUsername;
+            string ldapPassword = Properties.Settings.Default.ldapPassword;
 
             var de = new DirectoryEntry(ldapServerPath)
             {

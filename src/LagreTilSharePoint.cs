@@ -206,7 +206,7 @@ namespace Garmezo.Preutfylling
                 msg.Attachments.Add(a);
             }
 
-            SmtpClient client = new SmtpClient("mail.example");
+            SmtpClient client = new SmtpClient(Settings.Default.smtpHost);
             client.UseDefaultCredentials = false;
             client.Credentials = new NetworkCredential(@"ORG\svc_smtp", "<SMTP_PASSWORD>");
 

@@ -22,6 +22,7 @@ namespace Garmezo.Preutfylling.Tests
                 File.Copy(file, copy);
             }
             Api = new ApiStandIn(18087, Data);
+            HostSettings.Apply();
             Program.Start();
         }
 
