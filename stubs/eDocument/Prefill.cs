@@ -87,7 +87,7 @@ namespace eDocument.Controls
         /// <summary>Adds a row to the table mapped to the output, or gives null where it is not mapped.</summary>
         protected IRowInstance AddRow(TOut output, PrefillIntegrationContext context)
         {
-            var name = OutputFields.FirstOrDefault(f => f.Output.Equals(output))?.FieldName;
+            var name = OutputFieldName(output);
             return name == null ? null : context.Model.AddRow(name);
         }
 
@@ -114,12 +114,12 @@ namespace eDocument.Controls
             OutputField(output, context, null)?.SelectedValues.AddRange(values);
         }
 
+        private string OutputFieldName(TOut output) => OutputFields.FirstOrDefault(f => f.Output.Equals(output))?.FieldName;
+
         private FieldInstance OutputField(TOut output, PrefillIntegrationContext context, IRowInstance row)
         {
-            var name = OutputFields.FirstOrDefault(f => f.Output.Equals(output))?.FieldName;
-            if (name == null)
-                return null;
-            return ((FieldContainer)row ?? context.Model).Field(name);
+            var name = OutputFieldName(output);
+            return name == null ? null : ((FieldContainer)row ?? context.Model).Field(name);
         }
     }
 
