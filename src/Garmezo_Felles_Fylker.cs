@@ -42,7 +42,7 @@ namespace Garmezo.Preutfylling.Felles
 
                     SetOutputValue(GarmezoPersonFylkerOutput.FylkeNmr, obj["fylkesnr"].ToString(), context, row);
                     SetOutputValue(GarmezoPersonFylkerOutput.FylkeKode, obj["fylkeKode"].ToString(), context, row);
-                    SetOutputValue(GarmezoPersonFylkerOutput.FylkeNavn, obj["kommuneNavn"].ToString(), context, row);
+                    SetOutputValue(GarmezoPersonFylkerOutput.FylkeNavn, obj["fylkeNavn"].ToString(), context, row);
                     row.SetInitialState(context.Model);
                 }
 
