@@ -1,7 +1,8 @@
 // Stand-in for Microsoft.SharePoint.Client (SharePoint Online CSOM), which is not served here. A site URL
 // maps to a folder on this machine: <SharePointStandInRoot>/<host>/<site path>, the root taken from the
 // host program's appSettings. As in CSOM, calls are queued and run by ExecuteQuery, which first raises
-// ExecutingWebRequest and refuses a request without a bearer token.
+// ExecutingWebRequest and refuses a request without a bearer token. A server-relative URL is taken as
+// written, not percent-decoded.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -92,7 +93,7 @@ namespace Microsoft.SharePoint.Client
 
         public Folder GetFolderByServerRelativeUrl(string serverRelativeUrl)
         {
-            var relative = Uri.UnescapeDataString(serverRelativeUrl).Trim('/');
+            var relative = serverRelativeUrl.Trim('/');
             return new Folder(Context, Path.Combine(LocalPath, relative), ServerRelativeUrl + "/" + relative);
         }
     }
