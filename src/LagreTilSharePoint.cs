@@ -106,7 +106,7 @@ namespace Garmezo.Preutfylling
                     clientContext.Load(web);
                     clientContext.ExecuteQuery();
 
-                    var folderUrl = Uri.EscapeDataString("Shared Documents/" + Listname);
+                    var folderUrl = "Shared Documents/" + Listname;
                     Folder targetFolder = web.GetFolderByServerRelativeUrl(folderUrl);
 
                     clientContext.Load(targetFolder);
