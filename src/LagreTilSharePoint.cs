@@ -208,7 +208,7 @@ namespace Garmezo.Preutfylling
 
             SmtpClient client = new SmtpClient(Settings.Default.smtpHost);
             client.UseDefaultCredentials = false;
-            client.Credentials = new NetworkCredential(@"ORG\svc_smtp", "<SMTP_PASSWORD>");
+            client.Credentials = new NetworkCredential(Settings.Default.smtpUsername, Settings.Default.smtpPassword);
 
             client.Send(msg);
         }

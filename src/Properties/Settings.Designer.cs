@@ -114,6 +114,24 @@ namespace Garmezo.Preutfylling.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("ORG\\svc_smtp")]
+        public string smtpUsername {
+            get {
+                return ((string)(this["smtpUsername"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string smtpPassword {
+            get {
+                return ((string)(this["smtpPassword"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("LDAP://directory.example")]
         public string ldapServerPath {
             get {
@@ -132,7 +150,7 @@ namespace Garmezo.Preutfylling.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("<LDAP_PASSWORD>")]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string ldapPassword {
             get {
                 return ((string)(this["ldapPassword"]));
