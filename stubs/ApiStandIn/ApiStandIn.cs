@@ -51,7 +51,7 @@ public class ApiStandIn : IDisposable
             try { context = await _listener.GetContextAsync(); }
             catch (Exception) { return; }
             try { Handle(context); }
-            catch (Exception ex) { Answer(context, 500, ex.Message); }
+            catch (Exception ex) { try { Answer(context, 500, ex.Message); } catch (Exception) { context.Response.Abort(); } }
         }
     }
 
