@@ -47,9 +47,9 @@ namespace Garmezo.Preutfylling
 
                     if (response.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                     {
-                        var responseContentStrList = response.Content.ReadAsStringAsync().Result;
+                        var responseContent = response.Content.ReadAsStringAsync().Result;
 
-                        return Result.Failed(string.Format("Internal server error - {0}", responseContentStrList));
+                        return Result.Failed(string.Format("Internal server error - {0}", responseContent));
                     }
                     else if (!response.IsSuccessStatusCode)
                     {

@@ -58,12 +58,12 @@ namespace Garmezo.Preutfylling
         public static string EnsureNameWithoutDomain(string initials, PrefillIntegrationContext context)
         {
             string initialsFromContext = initials; 
-            if (context.ExecutionContext as eDocument.Core.PrefillExecution.ExecutionContext is eDocument.Core.PrefillExecution.ExecutionContext executionContext)
+            if (context.ExecutionContext is eDocument.Core.PrefillExecution.ExecutionContext executionContext)
             {
-                var user = executionContext?.HttpRequest.LogonUserIdentity;
+                var user = executionContext.HttpRequest.LogonUserIdentity;
                 if (user != null)
                 {
-                    string name = executionContext?.HttpRequest.LogonUserIdentity.Name;
+                    string name = user.Name;
                     if (!string.IsNullOrWhiteSpace(name))
                     {
                         if (name.Contains("\\"))

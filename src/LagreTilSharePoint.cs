@@ -138,11 +138,8 @@ namespace Garmezo.Preutfylling
                     clientContext.ExecuteQuery();
                     Log.Debug("Main file uploaded to: " + uploadFile.ServerRelativeUrl);
 
-                    var attachmentResponseItems = attachments;
-                    foreach (AttachmentResponseItem attachment in attachmentResponseItems)
+                    foreach (AttachmentResponseItem att in attachments)
                     {
-                        var att = attachment as AttachmentResponseItem;
-
                         FileCreationInformation newAtt = new FileCreationInformation
                         {
                             Content = att.GetData(context),
@@ -189,8 +186,7 @@ namespace Garmezo.Preutfylling
             {
                 throw new Exception("Parsing av string feilet... Value: " + m.Value);
             }
-            var r = res.LastOrDefault();
-            return r;
+            return res.LastOrDefault();
         }
 
         private void SendEmail(string message, byte[] pdfBinary)
