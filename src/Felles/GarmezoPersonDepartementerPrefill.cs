@@ -38,8 +38,8 @@ namespace Garmezo.Preutfylling.Felles
 
                 string result = await httpClient.GetStringAsync(new Uri(strApiUrl));
 
-                var arrayListObjects = JArray.Parse(result);
-                foreach (var objItem in arrayListObjects)
+                var listObjects = JArray.Parse(result);
+                foreach (var objItem in listObjects)
                 {
                     var row = AddRow(GarmezoPersonDepartementerOutput.Departement, context);
                     if (row != null)
@@ -50,7 +50,7 @@ namespace Garmezo.Preutfylling.Felles
                         row.SetInitialState(context.Model);
                     }
                 }
-                Log.Debug($"Trigger() slutt - Count: {arrayListObjects.Count.ToString()}");
+                Log.Debug($"Trigger() slutt - Count: {listObjects.Count.ToString()}");
             }
         }
     }
@@ -68,8 +68,8 @@ namespace Garmezo.Preutfylling.Felles
         [Editor(typeof(OutputFieldEditor<GarmezoPersonDepartementerOutput>), typeof(UITypeEditor))]
         public List<PrefillIntegrationOutputField<GarmezoPersonDepartementerOutput>> OutputFields
         {
-            get => ((PrefillIntegrationBase<GarmezoPersonDepartementerOutput>)PrefillIntegration).OutputFields;
-            set => ((PrefillIntegrationBase<GarmezoPersonDepartementerOutput>)PrefillIntegration).OutputFields = value;
+            get => PrefillIntegration.OutputFields;
+            set => PrefillIntegration.OutputFields = value;
         }
     }
 

@@ -22,7 +22,7 @@ namespace Garmezo.Preutfylling.Felles
         public override async Task Trigger(PrefillIntegrationContext context)
         {
             string apiUrl = $"{WebConfigurationManager.AppSettings["EposApiBaseUrl"]}SkjemaData/Felles/FylkesVerv";
-            Log.Debug("Trigger() start" + " - kaller: " + apiUrl);
+            Log.Debug("Trigger() start - kaller: " + apiUrl);
 
             using (var httpClient = new HttpClient())
             {
@@ -45,7 +45,7 @@ namespace Garmezo.Preutfylling.Felles
                     row.SetInitialState(context.Model);
                 }
 
-                Log.Debug("Trigger() slutt" + " - Count: " + listObjects.Count);
+                Log.Debug("Trigger() slutt - Count: " + listObjects.Count);
             }
         }
     }

@@ -38,8 +38,8 @@ namespace Garmezo.Preutfylling.Felles
 
                 string result = await httpClient.GetStringAsync(new Uri(strApiUrl));
 
-                var arrayListObjects = JArray.Parse(result);
-                foreach (var objItem in arrayListObjects)
+                var listObjects = JArray.Parse(result);
+                foreach (var objItem in listObjects)
                 {
                     var row = AddRow(GarmezoPersonOkonomiskeInteresserOutput.OkonomiskeInteresse, context);
                     if (row != null)
@@ -49,7 +49,7 @@ namespace Garmezo.Preutfylling.Felles
                         row.SetInitialState(context.Model);
                     }
                 }
-                Log.Debug($"Trigger() slutt - Count: {arrayListObjects.Count.ToString()}");
+                Log.Debug($"Trigger() slutt - Count: {listObjects.Count.ToString()}");
             }
         }
     }
@@ -67,8 +67,8 @@ namespace Garmezo.Preutfylling.Felles
         [Editor(typeof(OutputFieldEditor<GarmezoPersonOkonomiskeInteresserOutput>), typeof(UITypeEditor))]
         public List<PrefillIntegrationOutputField<GarmezoPersonOkonomiskeInteresserOutput>> OutputFields
         {
-            get => ((PrefillIntegrationBase<GarmezoPersonOkonomiskeInteresserOutput>)PrefillIntegration).OutputFields;
-            set => ((PrefillIntegrationBase<GarmezoPersonOkonomiskeInteresserOutput>)PrefillIntegration).OutputFields = value;
+            get => PrefillIntegration.OutputFields;
+            set => PrefillIntegration.OutputFields = value;
         }
     }
 

@@ -38,8 +38,8 @@ namespace Garmezo.Preutfylling.Felles
 
                 string result = await httpClient.GetStringAsync(new Uri(strApiUrl));
 
-                var arrayListObjects = JArray.Parse(result);
-                foreach (var objItem in arrayListObjects)
+                var listObjects = JArray.Parse(result);
+                foreach (var objItem in listObjects)
                 {
                     var row = AddRow(GarmezoPersonSivilstatusTyperInnOutput.SivilstatusType, context);
                     if (row != null)
@@ -48,7 +48,7 @@ namespace Garmezo.Preutfylling.Felles
                         row.SetInitialState(context.Model);
                     }
                 }
-                Log.Debug($"Trigger() slutt - Count: {arrayListObjects.Count.ToString()}");
+                Log.Debug($"Trigger() slutt - Count: {listObjects.Count.ToString()}");
             }
         }
     }
@@ -66,8 +66,8 @@ namespace Garmezo.Preutfylling.Felles
         [Editor(typeof(OutputFieldEditor<GarmezoPersonSivilstatusTyperInnOutput>), typeof(UITypeEditor))]
         public List<PrefillIntegrationOutputField<GarmezoPersonSivilstatusTyperInnOutput>> OutputFields
         {
-            get => ((PrefillIntegrationBase<GarmezoPersonSivilstatusTyperInnOutput>)PrefillIntegration).OutputFields;
-            set => ((PrefillIntegrationBase<GarmezoPersonSivilstatusTyperInnOutput>)PrefillIntegration).OutputFields = value;
+            get => PrefillIntegration.OutputFields;
+            set => PrefillIntegration.OutputFields = value;
         }
     }
 

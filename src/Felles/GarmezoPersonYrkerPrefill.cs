@@ -39,12 +39,12 @@ namespace Garmezo.Preutfylling.Felles
 
                 string result = await httpClient.GetStringAsync(new Uri(strApiUrl));
 
-                var arrayListObjects = JArray.Parse(result);
-                foreach (var objItem in arrayListObjects)
+                var listObjects = JArray.Parse(result);
+                foreach (var objItem in listObjects)
                 {
                     AddOutputOption(GarmezoPersonYrkerOutput.Yrke, objItem["navn"]?.ToString(), objItem["id"]?.ToString(), context, false);
                 }
-                Log.Debug($"Trigger() slutt - Count: {arrayListObjects.Count.ToString()}");
+                Log.Debug($"Trigger() slutt - Count: {listObjects.Count.ToString()}");
             }
         }
     }
@@ -62,8 +62,8 @@ namespace Garmezo.Preutfylling.Felles
         [Editor(typeof(OutputFieldEditor<GarmezoPersonYrkerOutput>), typeof(UITypeEditor))]
         public List<PrefillIntegrationOutputField<GarmezoPersonYrkerOutput>> OutputFields
         {
-            get => ((PrefillIntegrationBase<GarmezoPersonYrkerOutput>)PrefillIntegration).OutputFields;
-            set => ((PrefillIntegrationBase<GarmezoPersonYrkerOutput>)PrefillIntegration).OutputFields = value;
+            get => PrefillIntegration.OutputFields;
+            set => PrefillIntegration.OutputFields = value;
         }
     }
 
