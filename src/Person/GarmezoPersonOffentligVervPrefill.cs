@@ -82,8 +82,8 @@ namespace Garmezo.Preutfylling.Person
         [Editor(typeof(OutputFieldEditor<GarmezoPersonOffentligVervOutput>), typeof(System.Drawing.Design.UITypeEditor))]
         public List<eDocument.Controls.PrefillIntegrationOutputField<GarmezoPersonOffentligVervOutput>> OutputFields
         {
-            get { return base.PrefillIntegration.OutputFields; }
-            set { base.PrefillIntegration.OutputFields = value;}
+            get { return PrefillIntegration.OutputFields; }
+            set { PrefillIntegration.OutputFields = value;}
         }
     }
 

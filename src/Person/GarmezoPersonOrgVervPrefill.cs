@@ -80,8 +80,8 @@ namespace Garmezo.Preutfylling.Person
         [Editor(typeof(OutputFieldEditor<GarmezoPersonOrgVervOutput>), typeof(System.Drawing.Design.UITypeEditor))]
         public List<eDocument.Controls.PrefillIntegrationOutputField<GarmezoPersonOrgVervOutput>> OutputFields
         {
-            get { return base.PrefillIntegration.OutputFields; }
-            set { base.PrefillIntegration.OutputFields = value;}
+            get { return PrefillIntegration.OutputFields; }
+            set { PrefillIntegration.OutputFields = value;}
         }
     }
 

@@ -83,8 +83,8 @@ namespace Garmezo.Preutfylling.Person
         [Editor(typeof(OutputFieldEditor<GarmezoPersonPartiVervOutput>), typeof(System.Drawing.Design.UITypeEditor))]
         public List<eDocument.Controls.PrefillIntegrationOutputField<GarmezoPersonPartiVervOutput>> OutputFields
         {
-            get { return base.PrefillIntegration.OutputFields; }
-            set { base.PrefillIntegration.OutputFields = value;}
+            get { return PrefillIntegration.OutputFields; }
+            set { PrefillIntegration.OutputFields = value;}
         }
     }
 

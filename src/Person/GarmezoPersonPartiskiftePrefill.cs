@@ -81,8 +81,8 @@ namespace Garmezo.Preutfylling.Person
         [Editor(typeof(OutputFieldEditor<GarmezoPersonPartiskifteOutput>), typeof(System.Drawing.Design.UITypeEditor))]
         public List<eDocument.Controls.PrefillIntegrationOutputField<GarmezoPersonPartiskifteOutput>> OutputFields
         {
-            get { return base.PrefillIntegration.OutputFields; }
-            set { base.PrefillIntegration.OutputFields = value;}
+            get { return PrefillIntegration.OutputFields; }
+            set { PrefillIntegration.OutputFields = value;}
         }
     }
 

@@ -97,8 +97,8 @@ namespace Garmezo.Preutfylling.Person
         [Editor(typeof(OutputFieldEditor<GarmezoPersonPersonaliaOutput>), typeof(System.Drawing.Design.UITypeEditor))]
         public List<eDocument.Controls.PrefillIntegrationOutputField<GarmezoPersonPersonaliaOutput>> OutputFields
         {
-            get { return base.PrefillIntegration.OutputFields; }
-            set { base.PrefillIntegration.OutputFields = value;}
+            get { return PrefillIntegration.OutputFields; }
+            set { PrefillIntegration.OutputFields = value;}
         }
     }
 

@@ -37,9 +37,9 @@ namespace Garmezo.Preutfylling.Person
 
                 var response = await httpClient.GetStringAsync(new Uri(url));
 
-                var orgObjects = JArray.Parse(response);
+                var listObjects = JArray.Parse(response);
 
-                foreach (var obj in orgObjects)
+                foreach (var obj in listObjects)
                 {
                     var row = AddRow(GarmezoPersonSivilstatusOutput.Sivilstatus, context);
                     if (row == null)
@@ -62,7 +62,7 @@ namespace Garmezo.Preutfylling.Person
                 }
 
 
-                Log.Debug("Trigger() slutt - Count: " + orgObjects.Count.ToString());
+                Log.Debug("Trigger() slutt - Count: " + listObjects.Count.ToString());
             }
         }
     }

@@ -40,18 +40,18 @@ namespace Garmezo.Preutfylling.Person
 
                 var response = await httpClient.GetStringAsync(new Uri(url));
 
-                var orgObjects = JArray.Parse(response);
-                var orgObject = orgObjects.FirstOrDefault();
+                var listObjects = JArray.Parse(response);
+                var obj = listObjects.FirstOrDefault();
 
-                if (orgObject != null)
+                if (obj != null)
                 {
-                    SetOutputValue(GarmezoPersonSivilstatusSisteOutput.SisteSivilstatus, orgObject["sisteSivilstatus"].ToString(), context);
-                    SetOutputValue(GarmezoPersonSivilstatusSisteOutput.Nr, orgObject["nr"].ToString(), context);
-                    SetOutputValue(GarmezoPersonSivilstatusSisteOutput.SivilStatusId, orgObject["sivilstatusId"].ToString(), context);
+                    SetOutputValue(GarmezoPersonSivilstatusSisteOutput.SisteSivilstatus, obj["sisteSivilstatus"].ToString(), context);
+                    SetOutputValue(GarmezoPersonSivilstatusSisteOutput.Nr, obj["nr"].ToString(), context);
+                    SetOutputValue(GarmezoPersonSivilstatusSisteOutput.SivilStatusId, obj["sivilstatusId"].ToString(), context);
                 }
 
 
-                Log.Debug("Trigger() slutt - Count: " + orgObjects.Count.ToString());
+                Log.Debug("Trigger() slutt - Count: " + listObjects.Count.ToString());
             }
         }
     }

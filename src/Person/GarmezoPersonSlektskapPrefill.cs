@@ -40,16 +40,16 @@ namespace Garmezo.Preutfylling.Person
 
                 var response = await httpClient.GetStringAsync(new Uri(url));
 
-                var orgObjects = JArray.Parse(response);
-                var orgObject = orgObjects.FirstOrDefault();
+                var listObjects = JArray.Parse(response);
+                var obj = listObjects.FirstOrDefault();
 
-                if (orgObject != null)
+                if (obj != null)
                 {
-                    SetOutputValue(GarmezoPersonSlektskapOutput.SlektskapTekst, orgObject["slektskap"].ToString(), context);
+                    SetOutputValue(GarmezoPersonSlektskapOutput.SlektskapTekst, obj["slektskap"].ToString(), context);
                 }
 
 
-                Log.Debug("Trigger() slutt - Count: " + orgObjects.Count.ToString());
+                Log.Debug("Trigger() slutt - Count: " + listObjects.Count.ToString());
             }
         }
     }

@@ -39,10 +39,10 @@ namespace Garmezo.Preutfylling.Person
 
                 var response = await httpClient.GetStringAsync(new Uri(url));
 
-                var orgObjects = JArray.Parse(response);
-                var orgObjectsSorted = new JArray(orgObjects.OrderBy(obj => (string)obj["sortering"]));
+                var listObjects = JArray.Parse(response);
+                var sorted = new JArray(listObjects.OrderBy(obj => (string)obj["sortering"]));
 
-                foreach (var obj in orgObjectsSorted)
+                foreach (var obj in sorted)
                 {
                     var row = AddRow(GarmezoPersonUtmerkelserOutput.Utmerkelse, context);
                     if (row == null)
@@ -57,7 +57,7 @@ namespace Garmezo.Preutfylling.Person
                 }
 
 
-                Log.Debug("Trigger() slutt - Count: " + orgObjects.Count.ToString());
+                Log.Debug("Trigger() slutt - Count: " + listObjects.Count.ToString());
             }
         }
     }

@@ -17,21 +17,21 @@ using SystemInfo = eDocument.Controls.SystemInfo;
 namespace Garmezo.Preutfylling.Person
 {
     [Serializable]
-    [eDocument.Controls.CustomField("Garmezo_List_Person_Yrker", typeof(Person.GarmezoPersonYrkerPropertyGridObject))]
+    [eDocument.Controls.CustomField("Garmezo_List_Person_Yrker", typeof(GarmezoPersonYrkerPropertyGridObject))]
     public class GarmezoPersonYrkerPrefill : eDocument.Controls.NoInputPrefillIntegrationBase<GarmezoPersonYrkerOutput>
     {
         private static readonly ILog Log = LogManager.GetLogger<GarmezoPersonYrkerPrefill>();
 
         public override async Task Trigger(eDocument.Controls.PrefillIntegrationContext context)
         {
-            string testEpost = System.Configuration.ConfigurationManager.AppSettings["Garmezo_test_initialer"];
-            if (string.IsNullOrEmpty(testEpost))
+            string initials = ConfigurationManager.AppSettings["Garmezo_test_initialer"];
+            if (string.IsNullOrEmpty(initials))
             {
-                testEpost = Helper.EnsureNameWithoutDomain(testEpost, context);
+                initials = Helper.EnsureNameWithoutDomain(initials, context);
             }
 
-            var apiBaseUrl = System.Configuration.ConfigurationManager.AppSettings["EposApiBaseUrl"];
-            var apiUrl = $"{apiBaseUrl}SkjemaData/Person/Yrker/{testEpost}";
+            var apiBaseUrl = ConfigurationManager.AppSettings["EposApiBaseUrl"];
+            var apiUrl = $"{apiBaseUrl}SkjemaData/Person/Yrker/{initials}";
 
             Log.Debug($"Trigger() start - kaller: {apiUrl}");
 
@@ -61,7 +61,7 @@ namespace Garmezo.Preutfylling.Person
         }
     }
 
-    public class GarmezoPersonYrkerPropertyGridObject : eDocument.Controls.PropertyGridObjectBase<Person.GarmezoPersonYrkerPrefill>
+    public class GarmezoPersonYrkerPropertyGridObject : eDocument.Controls.PropertyGridObjectBase<GarmezoPersonYrkerPrefill>
     {
         [Category("Garmezo")]
         [Description("Felter som skal preutfylles.")]
