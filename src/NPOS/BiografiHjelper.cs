@@ -60,7 +60,7 @@ namespace Garmezo.Preutfylling.NPOS
         /// </summary>
         public async Task<JObject> GetNposBiografiHjelplister(PrefillIntegrationContext context)
         {
-            return await context.GetData<Task<JObject>>("BiografiHjelpLister", () => InvokeNposHjelplisterApi("Biografi/hjelpelister"));
+            return await context.GetData<Task<JObject>>(_cacheKey, () => InvokeNposHjelplisterApi("Biografi/hjelpelister"));
         }
         
         public async Task<JToken> GetKommunestillingsTyper()
@@ -232,7 +232,7 @@ namespace Garmezo.Preutfylling.NPOS
             var kommuneInstitusjoner = responseObj?.GetValue("kommuneInstitusjoner").Children();
             var fylkeInstitusjoner = responseObj?.GetValue("fylkeInstitusjoner").Children();
             var kommuner = responseObj?.GetValue("kommuner").Children();
-            var Partier = responseObj?.GetValue("partier").Children();
+            var partier = responseObj?.GetValue("partier").Children();
             var offentligvervnivaaer = responseObj?.GetValue("offentligvervnivaaer").Children();
             var fylkestillingstyper = responseObj?.GetValue("fylkestillingstyper").Children();
             var organisasjonsnivaaer = responseObj?.GetValue("organisasjonsnivaaer").Children();
@@ -250,7 +250,7 @@ namespace Garmezo.Preutfylling.NPOS
             _cache.Add(_kommuneInstitusjoner, kommuneInstitusjoner, _cacheItemPolicy);
             _cache.Add(_fylkeInstitusjoner, fylkeInstitusjoner, _cacheItemPolicy);
             _cache.Add(_kommuner, kommuner, _cacheItemPolicy);
-            _cache.Add(_partier, Partier, _cacheItemPolicy);
+            _cache.Add(_partier, partier, _cacheItemPolicy);
             _cache.Add(_offentligvervnivaaer, offentligvervnivaaer, _cacheItemPolicy);
             _cache.Add(_fylkestillingstyper, fylkestillingstyper, _cacheItemPolicy);
             _cache.Add(_organisasjonsnivaaer, organisasjonsnivaaer, _cacheItemPolicy);

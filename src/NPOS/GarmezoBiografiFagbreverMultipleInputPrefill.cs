@@ -80,11 +80,11 @@ namespace Garmezo.Preutfylling.NPOS
                 return;
             }
 
-            dynamic responseObj = await this.GetNposBiografi(context, userId);
+            var responseObj = await this.GetNposBiografi(context, userId);
 
             //Utdanning
-            JObject fagbrevinfo = responseObj?.GetValue("utdanninger") as JObject;
-            JToken fagbrever = fagbrevinfo?.GetValue("fagbrev");
+            JObject utdanninger = responseObj?.GetValue("utdanninger") as JObject;
+            JToken fagbrever = utdanninger?.GetValue("fagbrev");
 
             if (fagbrever == null) return;
 
@@ -97,7 +97,7 @@ namespace Garmezo.Preutfylling.NPOS
                     continue;
                 }
 
-                Log.Debug($"Setter fagbrav list, År ...: " + item["Aar"] + "");
+                Log.Debug("Setter fagbrav list, År ...: " + item["Aar"]);
                 this.SetOutputValue(PrefillOutputData.Id, item["id"].ToString(), context, row);
                 this.SetOutputValue(PrefillOutputData.Utdannelse, item["utdannelse"].ToString(), context, row);
                 this.SetOutputValue(PrefillOutputData.DatoFra, item["fraAar"].ToString(), context, row);

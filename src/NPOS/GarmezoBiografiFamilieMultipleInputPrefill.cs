@@ -93,7 +93,7 @@ namespace Garmezo.Preutfylling.NPOS
 
             if (familie == null) return;
 
-            foreach (JToken type in familie)
+            foreach (JToken medlem in familie)
             {
                 var row = AddRow(PrefillOutputData.Familie, context);
 
@@ -102,23 +102,23 @@ namespace Garmezo.Preutfylling.NPOS
                     continue;
                 }
 
-                Log.Debug($"Setter familie list, Etternann ...:" + type["etternavn"]);
+                Log.Debug("Setter familie list, Etternann ...:" + medlem["etternavn"]);
 
-                SetOutputValue(PrefillOutputData.Id, type["id"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.DatoFra, type["fraAar"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.DatoTil, type["tilAar"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.Fornavn, type["fornavn"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.Etternavn, type["etternavn"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.Stilling, type["stilling"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.FoedtAar, type["foedtAar"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.Tilleggsopplysninger, type["tilleggsopplysninger"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.Sortering, type["sortering"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.FamilieTypeId, type["familietypeId"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Id, medlem["id"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.DatoFra, medlem["fraAar"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.DatoTil, medlem["tilAar"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Fornavn, medlem["fornavn"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Etternavn, medlem["etternavn"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Stilling, medlem["stilling"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.FoedtAar, medlem["foedtAar"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Tilleggsopplysninger, medlem["tilleggsopplysninger"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Sortering, medlem["sortering"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.FamilieTypeId, medlem["familietypeId"].ToString(), context, row);
 
                 row.SetInitialState(context.Model);
             }
 
-            Log.Debug($"Trigger() slutt - familie list - Count: " + familie.ToList().Count.ToString());
+            Log.Debug("Trigger() slutt - familie list - Count: " + familie.ToList().Count.ToString());
         }
     }
 }

@@ -69,7 +69,7 @@ namespace Garmezo.Preutfylling.NPOS
                     AddOutputOption(PrefillOutputData.Navn, type.Value<string>("navn"), type.Value<string>("id"), context, false);
                 }
             }
-            Log.Debug($"Trigger() slutt - familietyper - Count: " + familietyper.Count().ToString());
+            Log.Debug("Trigger() slutt - familietyper - Count: " + familietyper.Count().ToString());
         }
 
         /// <summary>

@@ -58,7 +58,7 @@ namespace Garmezo.Preutfylling.NPOS
 
 			if (frivilligeverv == null) return;
 
-      foreach (var rs in frivilligeverv)
+      foreach (var item in frivilligeverv)
       {
 				var row = AddRow(PrefillOutputData.Frivilligeverv, context);
 				if (row == null)
@@ -66,17 +66,17 @@ namespace Garmezo.Preutfylling.NPOS
 					continue;
 				}
 
-				Log.Debug("Setter frivilligeverv list, stilling ...: " + rs["verv"]?.ToString());
+				Log.Debug("Setter frivilligeverv list, stilling ...: " + item["verv"]?.ToString());
 
-        SetOutputValue(PrefillOutputData.Id, rs["id"].ToString(), context, row);
-        SetOutputValue(PrefillOutputData.DatoFra, rs["fraAar"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.DatoTil, rs["tilAar"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.Verv, rs["verv"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.Institusjon, rs["institusjon"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.Tilleggsopplysninger, rs["tilleggsopplysninger"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.Hovedyrke, rs["hovedyrke"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.Sortering, rs["sortering"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.OrganisasjonsnivaaId, rs["organisasjonsnivaaId"].ToString(), context, row);
+        SetOutputValue(PrefillOutputData.Id, item["id"].ToString(), context, row);
+        SetOutputValue(PrefillOutputData.DatoFra, item["fraAar"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.DatoTil, item["tilAar"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.Verv, item["verv"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.Institusjon, item["institusjon"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.Tilleggsopplysninger, item["tilleggsopplysninger"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.Hovedyrke, item["hovedyrke"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.Sortering, item["sortering"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.OrganisasjonsnivaaId, item["organisasjonsnivaaId"].ToString(), context, row);
 				row.SetInitialState(context.Model);
       }
       Log.Debug("Trigger() slutt - frivilligeverv - Count: " + frivilligeverv.ToList().Count().ToString());

@@ -23,9 +23,8 @@ namespace Garmezo.Preutfylling.NPOS
         static GarmezoBiografiFylkeInstitusjonerMultipleInputPrefill()
         {
             _biografiHjelper = new BiografiHjelper();
-            var sw = DateTime.Now;
-            var t = _biografiHjelper.HentOgCacheNposBiografiHjelplister();
-            if (t.GetAwaiter().IsCompleted) Log.Info($"Kjørt Hjelplister cache oppdatering/refreshing on fylkeInstitusjoner, seconds elapsed: {(DateTime.Now - sw).TotalSeconds}");
+            var startTime = DateTime.Now;
+            if (_biografiHjelper.HentOgCacheNposBiografiHjelplister().GetAwaiter().IsCompleted) Log.Info($"Kjørt Hjelplister cache oppdatering/refreshing on fylkeInstitusjoner, seconds elapsed: {(DateTime.Now - startTime).TotalSeconds}");
         }
 
         [NonSerialized]

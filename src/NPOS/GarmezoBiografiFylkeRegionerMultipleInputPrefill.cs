@@ -25,9 +25,8 @@ namespace Garmezo.Preutfylling.NPOS
         static GarmezoBiografiFylkeRegionerMultipleInputPrefill()
         {
             _biografiHjelper = new BiografiHjelper();
-            var sw = DateTime.Now;
-            var t = _biografiHjelper.HentOgCacheNposBiografiHjelplister();
-            if (t.GetAwaiter().IsCompleted) Log.Info($"Kjørt Hjelplister cache oppdatering/refreshing on fylkeregioner list, seconds elapsed: {(DateTime.Now - sw).TotalSeconds}");
+            var startTime = DateTime.Now;
+            if (_biografiHjelper.HentOgCacheNposBiografiHjelplister().GetAwaiter().IsCompleted) Log.Info($"Kjørt Hjelplister cache oppdatering/refreshing on fylkeregioner list, seconds elapsed: {(DateTime.Now - startTime).TotalSeconds}");
         }
 
         [NonSerialized]

@@ -58,7 +58,7 @@ namespace Garmezo.Preutfylling.NPOS
 
 			if (fylkestingverv == null) return;
 
-      foreach (var rs in fylkestingverv)
+      foreach (var item in fylkestingverv)
       {
 				var row = AddRow(PrefillOutputData.Fylkestingverv, context);
 				if (row == null)
@@ -66,17 +66,17 @@ namespace Garmezo.Preutfylling.NPOS
 					continue;
 				}
 
-				Log.Debug("Setter Fylkestingverv List, fra år ...: " + rs["fraAar"]?.ToString());
+				Log.Debug("Setter Fylkestingverv List, fra år ...: " + item["fraAar"]?.ToString());
 
-        SetOutputValue(PrefillOutputData.Id, rs["id"].ToString(), context, row);
-        SetOutputValue(PrefillOutputData.DatoFra, rs["fraAar"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.DatoTil, rs["tilAar"].ToString(), context, row);
-        SetOutputValue(PrefillOutputData.Tilleggsopplysninger, rs["tilleggsopplysninger"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.Sortering, rs["sortering"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.FylkeRegionId, rs["fylkeRegionId"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.FylkestillingstypeId, rs["fylkestillingstypeId"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.FylkeInstitusjonId, rs["fylkeInstitusjonId"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.FylkeKommunePeriodeId, rs["fylkeKommunePeriodeId"].ToString(), context, row);
+        SetOutputValue(PrefillOutputData.Id, item["id"].ToString(), context, row);
+        SetOutputValue(PrefillOutputData.DatoFra, item["fraAar"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.DatoTil, item["tilAar"].ToString(), context, row);
+        SetOutputValue(PrefillOutputData.Tilleggsopplysninger, item["tilleggsopplysninger"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.Sortering, item["sortering"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.FylkeRegionId, item["fylkeRegionId"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.FylkestillingstypeId, item["fylkestillingstypeId"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.FylkeInstitusjonId, item["fylkeInstitusjonId"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.FylkeKommunePeriodeId, item["fylkeKommunePeriodeId"].ToString(), context, row);
 				row.SetInitialState(context.Model);
       }
       Log.Debug("Trigger() slutt - fylkestingverv - Count: " + fylkestingverv.ToList().Count().ToString());

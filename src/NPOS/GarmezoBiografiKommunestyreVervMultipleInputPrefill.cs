@@ -57,7 +57,7 @@ namespace Garmezo.Preutfylling.NPOS
 			var kommunestyreVerv = responseObj?.GetValue("kommuneverv");
 			if (kommunestyreVerv == null) return;
 			
-			foreach (var rs in kommunestyreVerv)
+			foreach (var item in kommunestyreVerv)
       {
 				var row = AddRow(PrefillOutputData.KommunestyreVerv, context);
 				if (row == null)
@@ -65,17 +65,17 @@ namespace Garmezo.Preutfylling.NPOS
 					continue;
 				}
 
-				Log.Debug("Setter kommunestyreVerv list ...: " + rs["fraAar"]?.ToString());
+				Log.Debug("Setter kommunestyreVerv list ...: " + item["fraAar"]?.ToString());
 
-        SetOutputValue(PrefillOutputData.Id, rs["id"].ToString(), context, row);
-        SetOutputValue(PrefillOutputData.DatoFra, rs["fraAar"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.DatoTil, rs["tilAar"].ToString(), context, row);
-        SetOutputValue(PrefillOutputData.Tilleggsopplysninger, rs["tilleggsopplysninger"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.Sortering, rs["sortering"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.KommuneId, rs["kommuneId"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.KommunestillingstypeId, rs["kommunestillingstypeId"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.KommuneInstitusjonId, rs["kommuneInstitusjonId"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.FylkeKommunePeriodeId, rs["fylkeKommunePeriodeId"].ToString(), context, row);
+        SetOutputValue(PrefillOutputData.Id, item["id"].ToString(), context, row);
+        SetOutputValue(PrefillOutputData.DatoFra, item["fraAar"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.DatoTil, item["tilAar"].ToString(), context, row);
+        SetOutputValue(PrefillOutputData.Tilleggsopplysninger, item["tilleggsopplysninger"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.Sortering, item["sortering"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.KommuneId, item["kommuneId"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.KommunestillingstypeId, item["kommunestillingstypeId"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.KommuneInstitusjonId, item["kommuneInstitusjonId"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.FylkeKommunePeriodeId, item["fylkeKommunePeriodeId"].ToString(), context, row);
 				row.SetInitialState(context.Model);
       }
       Log.Debug("Trigger() slutt - kommuneverv - Count: " + kommunestyreVerv.ToList().Count().ToString());

@@ -81,9 +81,9 @@ namespace Garmezo.Preutfylling.NPOS
                 return;
             }
 
-            dynamic responseObj = await this.GetNposBiografi(context, userId);
-            JObject laerlingpraksisinfo = responseObj?.GetValue("utdanninger") as JObject;
-            JToken laerlingpraksis = laerlingpraksisinfo?.GetValue("laerlingpraksis");
+            var responseObj = await this.GetNposBiografi(context, userId);
+            JObject utdanninger = responseObj?.GetValue("utdanninger") as JObject;
+            JToken laerlingpraksis = utdanninger?.GetValue("laerlingpraksis");
 
             if (laerlingpraksis == null) return;
 
@@ -96,7 +96,7 @@ namespace Garmezo.Preutfylling.NPOS
                     continue;
                 }
 
-                Log.Debug($"Setter laerlingpraksis ...: " + item["DatoFra"] + " " + item["DatoTil"]);
+                Log.Debug("Setter laerlingpraksis ...: " + item["DatoFra"] + " " + item["DatoTil"]);
                 this.SetOutputValue(PrefillOutputData.Id, item["id"].ToString(), context, row);
                 this.SetOutputValue(PrefillOutputData.Utdannelse, item["utdannelse"].ToString(), context, row);
                 this.SetOutputValue(PrefillOutputData.DatoFra, item["fraAar"].ToString(), context, row);

@@ -89,7 +89,7 @@ namespace Garmezo.Preutfylling.NPOS
 
             if (litteratur == null) return;
 
-            foreach (JToken type in litteratur)
+            foreach (JToken bidrag in litteratur)
             {
                 var row = AddRow(PrefillOutputData.Litteratur, context);
 
@@ -98,22 +98,22 @@ namespace Garmezo.Preutfylling.NPOS
                     continue;
                 }
 
-                Log.Debug($"Setter litteratur list, Tittel ...: " + type["tittel"]);
+                Log.Debug("Setter litteratur list, Tittel ...: " + bidrag["tittel"]);
 
-                SetOutputValue(PrefillOutputData.Id, type["id"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.Forfatter, type["forfatter"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.Tittel, type["tittel"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.Forlag, type["forlag"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.Utgiversted, type["utgiversted"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.UtgivelsesAar, type["utgivelsesAar"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.Tilleggsopplysninger, type["tilleggsopplysninger"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.Sortering, type["sortering"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.LitteraturbidragtypeId, type["litteraturbidragtypeId"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Id, bidrag["id"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Forfatter, bidrag["forfatter"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Tittel, bidrag["tittel"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Forlag, bidrag["forlag"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Utgiversted, bidrag["utgiversted"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.UtgivelsesAar, bidrag["utgivelsesAar"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Tilleggsopplysninger, bidrag["tilleggsopplysninger"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Sortering, bidrag["sortering"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.LitteraturbidragtypeId, bidrag["litteraturbidragtypeId"].ToString(), context, row);
 
                 row.SetInitialState(context.Model);
             }
 
-            Log.Debug($"Trigger() slutt - litteratur - Count: " + litteratur.ToList().Count.ToString());
+            Log.Debug("Trigger() slutt - litteratur - Count: " + litteratur.ToList().Count.ToString());
         }
     }
 }

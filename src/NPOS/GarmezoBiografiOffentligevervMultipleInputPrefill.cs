@@ -59,7 +59,7 @@ namespace Garmezo.Preutfylling.NPOS
 
 			if (offentligeVerv == null) return;
 
-			foreach (var rs in offentligeVerv)
+			foreach (var item in offentligeVerv)
       {
 				var row = AddRow(PrefillOutputData.OffentligeVerv, context);
 				if (row == null)
@@ -67,18 +67,18 @@ namespace Garmezo.Preutfylling.NPOS
 					continue;
 				}
 
-				Log.Debug("Setter offentligeVerv Fra år: " + rs["fraAar"]?.ToString());
+				Log.Debug("Setter offentligeVerv Fra år: " + item["fraAar"]?.ToString());
 
-        SetOutputValue(PrefillOutputData.Id, rs["id"].ToString(), context, row);
-        SetOutputValue(PrefillOutputData.DatoFra, rs["fraAar"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.DatoTil, rs["tilAar"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.Sted, rs["sted"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.Tilleggsopplysninger, rs["tilleggsopplysninger"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.Sortering, rs["sortering"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.OffentligvervnivaaId, rs["offentligvervnivaaId"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.OffentligvervtypeId, rs["offentligvervtypeId"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.OffentligutvalgInstitusjon, rs["offentligutvalgInstitusjon"].ToString(), context, row);
-				SetOutputValue(PrefillOutputData.Hovedyrke, rs["hovedyrke"].ToString(), context, row);
+        SetOutputValue(PrefillOutputData.Id, item["id"].ToString(), context, row);
+        SetOutputValue(PrefillOutputData.DatoFra, item["fraAar"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.DatoTil, item["tilAar"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.Sted, item["sted"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.Tilleggsopplysninger, item["tilleggsopplysninger"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.Sortering, item["sortering"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.OffentligvervnivaaId, item["offentligvervnivaaId"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.OffentligvervtypeId, item["offentligvervtypeId"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.OffentligutvalgInstitusjon, item["offentligutvalgInstitusjon"].ToString(), context, row);
+				SetOutputValue(PrefillOutputData.Hovedyrke, item["hovedyrke"].ToString(), context, row);
 
 
 				row.SetInitialState(context.Model);

@@ -18,7 +18,7 @@ namespace Garmezo.Preutfylling.NPOS
 
         public override async Task Trigger(PrefillIntegrationContext context)
         {
-            Log.Debug(string.Format("Trigger() slutt - offentligutvalginstitusjoner er tatt vekk, den skal ikke brukes lengre. "));
+            Log.Debug("Trigger() slutt - offentligutvalginstitusjoner er tatt vekk, den skal ikke brukes lengre. ");
         }
 
         [Serializable]

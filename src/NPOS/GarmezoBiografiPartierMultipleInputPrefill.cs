@@ -26,9 +26,9 @@ namespace Garmezo.Preutfylling.NPOS
         {
             _biografiHjelper = new BiografiHjelper();
             DateTime startTime = DateTime.Now;
-            var biograficheckIsCompletedInstantly = _biografiHjelper.HentOgCacheNposBiografiHjelplister().GetAwaiter().IsCompleted;
+            var cacheLoadedInstantly = _biografiHjelper.HentOgCacheNposBiografiHjelplister().GetAwaiter().IsCompleted;
             TimeSpan elapsedTime = DateTime.Now - startTime;
-            if (biograficheckIsCompletedInstantly)
+            if (cacheLoadedInstantly)
             {
                 Log.Info(string.Format("Kjørt Hjelplister cache oppdatering/refreshing on Partier list, seconds elapsed: {0}", elapsedTime.TotalSeconds));
             }
@@ -36,19 +36,19 @@ namespace Garmezo.Preutfylling.NPOS
 
         public override async Task Trigger(PrefillIntegrationContext context)
         {
-            JToken Partier = await _biografiHjelper.GetPartier();
+            JToken partier = await _biografiHjelper.GetPartier();
 
-            if (Partier == null) return;
+            if (partier == null) return;
 
-            foreach (var partiType in Partier)
+            foreach (var parti in partier)
             {
-                if (!String.IsNullOrEmpty(partiType.Value<string>("navn")) && !String.IsNullOrEmpty(partiType.Value<string>("id")))
+                if (!String.IsNullOrEmpty(parti.Value<string>("navn")) && !String.IsNullOrEmpty(parti.Value<string>("id")))
                 {
-                    AddOutputOption(GarmezoBiografiPartierOutput.Navn, partiType.Value<string>("navn"), partiType.Value<string>("id"), context, false);
+                    AddOutputOption(GarmezoBiografiPartierOutput.Navn, parti.Value<string>("navn"), parti.Value<string>("id"), context, false);
                 }
             }
 
-            Log.Debug(string.Format("Trigger() slutt - Partier - Count: {0}", Partier.Count().ToString()));
+            Log.Debug(string.Format("Trigger() slutt - Partier - Count: {0}", partier.Count().ToString()));
         }
 
         [Serializable]

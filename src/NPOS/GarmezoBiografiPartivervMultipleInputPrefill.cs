@@ -86,7 +86,7 @@ namespace Garmezo.Preutfylling.NPOS
                 return;
             }
 
-            dynamic responseObj = await this.GetNposBiografi(context, userId);
+            var responseObj = await this.GetNposBiografi(context, userId);
 
             JToken partiverv = responseObj?.GetValue("partiverv");
 
@@ -101,7 +101,7 @@ namespace Garmezo.Preutfylling.NPOS
                     continue;
                 }
 
-                Log.Debug($"Setter partiverv: " + item["partiorgan"]);
+                Log.Debug("Setter partiverv: " + item["partiorgan"]);
                 this.SetOutputValue(PrefillOutputData.Id, item["id"].ToString(), context, row);
                 this.SetOutputValue(PrefillOutputData.Partiorgan, item["partiorgan"].ToString(), context, row);
                 this.SetOutputValue(PrefillOutputData.Verv, item["verv"].ToString(), context, row);

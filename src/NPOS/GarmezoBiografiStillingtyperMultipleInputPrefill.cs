@@ -25,9 +25,9 @@ namespace Garmezo.Preutfylling.NPOS
         {
             _biografiHjelper = new BiografiHjelper();
             DateTime startTime = DateTime.Now;
-            var biograficheckIsCompletedInstantly = _biografiHjelper.HentOgCacheNposBiografiHjelplister().GetAwaiter().IsCompleted;
+            var cacheLoadedInstantly = _biografiHjelper.HentOgCacheNposBiografiHjelplister().GetAwaiter().IsCompleted;
             TimeSpan elapsedTime = DateTime.Now - startTime;
-            if (biograficheckIsCompletedInstantly )
+            if (cacheLoadedInstantly )
             {
                 Log.Info(string.Format("Kjørt Hjelplister cache oppdatering/refreshing on stillingtyper list, seconds elapsed: {0}", elapsedTime.TotalSeconds));
             }

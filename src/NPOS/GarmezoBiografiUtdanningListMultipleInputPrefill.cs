@@ -80,7 +80,7 @@ namespace Garmezo.Preutfylling.NPOS
                 return;
             }
 
-            dynamic responseObj = await this.GetNposBiografi(context, userId);
+            var responseObj = await this.GetNposBiografi(context, userId);
             JObject utdanninginfo = responseObj?.GetValue("utdanninger") as JObject;
             JToken utdanning = utdanninginfo?.GetValue("utdanning");
 
@@ -97,7 +97,7 @@ namespace Garmezo.Preutfylling.NPOS
                     continue;
                 }
 
-                Log.Debug($"Setter utdanning: " + item["utdannelse"]);
+                Log.Debug("Setter utdanning: " + item["utdannelse"]);
                 this.SetOutputValue(PrefillOutputData.Id, item["id"].ToString(), context, row);
                 this.SetOutputValue(PrefillOutputData.Utdannelse, item["utdannelse"].ToString(), context, row);
                 this.SetOutputValue(PrefillOutputData.DatoFra, item["fraAar"].ToString(), context, row);

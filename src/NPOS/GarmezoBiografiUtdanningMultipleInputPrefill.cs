@@ -79,13 +79,13 @@ namespace Garmezo.Preutfylling.NPOS
 
             JObject utdanninginfo = responseObj?.GetValue("utdanninger") as JObject;
 
-            var hoeyestutfoertutdanning = utdanninginfo?.GetValue("hoeyesteFullfoerteUtdanning");
+            var hoeyesteFullfoerteUtdanning = utdanninginfo?.GetValue("hoeyesteFullfoerteUtdanning");
 
-            if (hoeyestutfoertutdanning != null)
+            if (hoeyesteFullfoerteUtdanning != null)
             {
-                SetOutputValue(PrefillOutputData.HoeyesteFullfoerteUtdanning, hoeyestutfoertutdanning.Parent.First.ToString(), context);
+                SetOutputValue(PrefillOutputData.HoeyesteFullfoerteUtdanning, hoeyesteFullfoerteUtdanning.Parent.First.ToString(), context);
             }
-            Log.Debug($"Trigger() slutt - Hent høyestefullførteutdanning, userID: " + userId);
+            Log.Debug("Trigger() slutt - Hent høyestefullførteutdanning, userID: " + userId);
         }
     }
 }

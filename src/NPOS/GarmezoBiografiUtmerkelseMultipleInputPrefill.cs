@@ -85,7 +85,7 @@ namespace Garmezo.Preutfylling.NPOS
 
             if (utmerkelse == null) return;
 
-            foreach (JToken type in utmerkelse)
+            foreach (JToken item in utmerkelse)
             {
                 var row = AddRow(PrefillOutputData.Utmerkelse, context);
 
@@ -94,18 +94,18 @@ namespace Garmezo.Preutfylling.NPOS
                     continue;
                 }
 
-                Log.Debug($"Setter utmerkelse Navn: " + type["medalje"]);
+                Log.Debug("Setter utmerkelse Navn: " + item["medalje"]);
 
-                SetOutputValue(PrefillOutputData.Id, type["id"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.Medalje, type["medalje"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.UtmerkelseAar, type["utmerkelseAar"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.Tilleggsopplysninger, type["tilleggsopplysninger"].ToString(), context, row);
-                SetOutputValue(PrefillOutputData.Sortering, type["sortering"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Id, item["id"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Medalje, item["medalje"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.UtmerkelseAar, item["utmerkelseAar"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Tilleggsopplysninger, item["tilleggsopplysninger"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Sortering, item["sortering"].ToString(), context, row);
 
                 row.SetInitialState(context.Model);
             }
 
-            Log.Debug($"Trigger() slutt - utmerkelse - Count: " + utmerkelse.ToList().Count.ToString());
+            Log.Debug("Trigger() slutt - utmerkelse - Count: " + utmerkelse.ToList().Count.ToString());
         }
     }
 }

@@ -79,7 +79,7 @@ namespace Garmezo.Preutfylling.NPOS
                 return;
             }
 
-            dynamic responseObj = await this.GetNposBiografi(context, userId);
+            var responseObj = await this.GetNposBiografi(context, userId);
             JToken yrker = responseObj?.GetValue("yrker");
 
             if (yrker == null) return;
@@ -95,7 +95,7 @@ namespace Garmezo.Preutfylling.NPOS
                     continue;
                 }
 
-                Log.Debug($"Setter yrke ...: " + item["navn"]);
+                Log.Debug("Setter yrke ...: " + item["navn"]);
                 this.SetOutputValue(PrefillOutputData.Id, item["id"].ToString(), context, row);
                 this.SetOutputValue(PrefillOutputData.Navn, item["navn"].ToString(), context, row);
                 this.SetOutputValue(PrefillOutputData.DatoFra, item["fraAar"].ToString(), context, row);

@@ -109,23 +109,23 @@ namespace Garmezo.Preutfylling.NPOS
 
             foreach (JToken adresse in adresser)
             {
-                IRowInstance row = AddRow(GarmezoPersonPersonaliaAdresserMultipleInputPrefill.PrefillOutputData.Adresse, context);
+                IRowInstance row = AddRow(PrefillOutputData.Adresse, context);
 
                 if (row == null)
                     continue;
 
                 Log.Debug("Setter adresse: " + adresse["gateadresse"]?.ToString());
 
-                SetOutputValue(GarmezoPersonPersonaliaAdresserMultipleInputPrefill.PrefillOutputData.Id, adresse["id"].ToString(), context, row);
-                SetOutputValue(GarmezoPersonPersonaliaAdresserMultipleInputPrefill.PrefillOutputData.Gateadresse, adresse["gateadresse"].ToString(), context, row);
-                SetOutputValue(GarmezoPersonPersonaliaAdresserMultipleInputPrefill.PrefillOutputData.Postnummer, adresse["postnummer"].ToString(), context, row);
-                SetOutputValue(GarmezoPersonPersonaliaAdresserMultipleInputPrefill.PrefillOutputData.Poststed, adresse["poststed"].ToString(), context, row);
-                SetOutputValue(GarmezoPersonPersonaliaAdresserMultipleInputPrefill.PrefillOutputData.Merknad, adresse["merknad"].ToString(), context, row);
-                SetOutputValue(GarmezoPersonPersonaliaAdresserMultipleInputPrefill.PrefillOutputData.ErUtenlandsadresse, adresse["erUtenlandsadresse"].ToString(), context, row);
-                SetOutputValue(GarmezoPersonPersonaliaAdresserMultipleInputPrefill.PrefillOutputData.DatoFra, adresse["datoFra"].ToString(), context, row);
-                SetOutputValue(GarmezoPersonPersonaliaAdresserMultipleInputPrefill.PrefillOutputData.DatoTil, adresse["datoTil"].ToString(), context, row);
-                SelectOutputOption(GarmezoPersonPersonaliaAdresserMultipleInputPrefill.PrefillOutputData.AdresseTypeId, adresse["adresseTypeId"].ToString(), context, row);
-                SelectOutputOption(GarmezoPersonPersonaliaAdresserMultipleInputPrefill.PrefillOutputData.OffentligTypeId, adresse["offentligTypeId"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Id, adresse["id"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Gateadresse, adresse["gateadresse"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Postnummer, adresse["postnummer"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Poststed, adresse["poststed"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Merknad, adresse["merknad"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.ErUtenlandsadresse, adresse["erUtenlandsadresse"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.DatoFra, adresse["datoFra"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.DatoTil, adresse["datoTil"].ToString(), context, row);
+                SelectOutputOption(PrefillOutputData.AdresseTypeId, adresse["adresseTypeId"].ToString(), context, row);
+                SelectOutputOption(PrefillOutputData.OffentligTypeId, adresse["offentligTypeId"].ToString(), context, row);
 
                 row.SetInitialState(context.Model);
             }

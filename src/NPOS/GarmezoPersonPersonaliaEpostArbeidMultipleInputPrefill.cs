@@ -104,16 +104,16 @@ namespace Garmezo.Preutfylling.NPOS
 
             foreach (JToken epost in epostArbeid)
             {
-                IRowInstance row = AddRow(GarmezoPersonPersonaliaEpostArbeidMultipleInputPrefill.PrefillOutputData.EpostArbeid, context);
+                IRowInstance row = AddRow(PrefillOutputData.EpostArbeid, context);
 
                 if (row == null)
                     continue;
 
-                SetOutputValue(GarmezoPersonPersonaliaEpostArbeidMultipleInputPrefill.PrefillOutputData.Id, epost["id"].ToString(), context, row);
-                SetOutputValue(GarmezoPersonPersonaliaEpostArbeidMultipleInputPrefill.PrefillOutputData.Verdi, epost["verdi"].ToString(), context, row);
-                SetOutputValue(GarmezoPersonPersonaliaEpostArbeidMultipleInputPrefill.PrefillOutputData.Merknad, epost["merknad"].ToString(), context, row);
-                SelectOutputOption(GarmezoPersonPersonaliaEpostArbeidMultipleInputPrefill.PrefillOutputData.KommunikasjonTypeId, epost["kommunikasjonTypeId"].ToString(), context, row);
-                SelectOutputOption(GarmezoPersonPersonaliaEpostArbeidMultipleInputPrefill.PrefillOutputData.OffentligTypeId, epost["offentligTypeId"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Id, epost["id"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Verdi, epost["verdi"].ToString(), context, row);
+                SetOutputValue(PrefillOutputData.Merknad, epost["merknad"].ToString(), context, row);
+                SelectOutputOption(PrefillOutputData.KommunikasjonTypeId, epost["kommunikasjonTypeId"].ToString(), context, row);
+                SelectOutputOption(PrefillOutputData.OffentligTypeId, epost["offentligTypeId"].ToString(), context, row);
 
                 row.SetInitialState(context.Model);
             }

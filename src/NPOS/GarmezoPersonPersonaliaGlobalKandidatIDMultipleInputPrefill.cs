@@ -20,8 +20,8 @@ namespace Garmezo.Preutfylling.NPOS
         {
             [Category("Garmezo")]
             [Description("Felter som skal preutfylles.")]
-            [Editor(typeof(OutputFieldEditor<GarmezoPersonPersonaliaGlobalKandidatIDMultipleInputPrefill.PrefillOutputData>), typeof(UITypeEditor))]
-            public List<PrefillIntegrationOutputField<GarmezoPersonPersonaliaGlobalKandidatIDMultipleInputPrefill.PrefillOutputData>> OutputFields
+            [Editor(typeof(OutputFieldEditor<PrefillOutputData>), typeof(UITypeEditor))]
+            public List<PrefillIntegrationOutputField<PrefillOutputData>> OutputFields
             {
                 get => PrefillIntegration.OutputFields;
                 set => PrefillIntegration.OutputFields = value;
@@ -38,8 +38,7 @@ namespace Garmezo.Preutfylling.NPOS
         {
             Log.Debug("Trigger() for GarmezoPersonPersonaliaGlobalKandidatID start");
 
-            var executionContext = context.ExecutionContext;
-            if (executionContext is eDocument.Core.PrefillExecution.ExecutionContext localExecutionContext)
+            if (context.ExecutionContext is eDocument.Core.PrefillExecution.ExecutionContext localExecutionContext)
             {
                 if (localExecutionContext.HttpRequest.LogonUserIdentity != null &&
                     localExecutionContext.HttpRequest.LogonUserIdentity.IsAuthenticated &&

@@ -39,11 +39,10 @@ namespace Garmezo.Preutfylling.NPOS
         {
             Log = LogManager.GetLogger<GarmezoBiografioffentligvervtyperMultipleInputPrefill>();
             _biografiHjelper = new BiografiHjelper();
-            DateTime timeStart = System.DateTime.Now;
-            Task cacheTask = _biografiHjelper.HentOgCacheNposBiografiHjelplister();
-            if (cacheTask.GetAwaiter().IsCompleted)
+            DateTime timeStart = DateTime.Now;
+            if (_biografiHjelper.HentOgCacheNposBiografiHjelplister().GetAwaiter().IsCompleted)
             {
-                TimeSpan timeElapsed = System.DateTime.Now - timeStart;
+                TimeSpan timeElapsed = DateTime.Now - timeStart;
                 Log.Info($"Kjørt Hjelplister cache oppdatering/refreshing on offentligvervtyper, seconds elapsed: {timeElapsed.TotalSeconds}");
             }
         }
@@ -59,15 +58,15 @@ namespace Garmezo.Preutfylling.NPOS
             JToken offentligvervtyper = await _biografiHjelper.GetOffentligvervTyper();
             if (offentligvervtyper == null)
                 return;
-            foreach (var t in offentligvervtyper)
+            foreach (var item in offentligvervtyper)
             {
-                if(!string.IsNullOrEmpty(t.Value<string>("type")) 
-                   && !string.IsNullOrEmpty(t.Value<string>("id")))
+                if(!string.IsNullOrEmpty(item.Value<string>("type")) 
+                   && !string.IsNullOrEmpty(item.Value<string>("id")))
                 {
                     AddOutputOption(
                         PrefillOutputData.Type, 
-                        t.Value<string>("type"), 
-                        t.Value<string>("id"), 
+                        item.Value<string>("type"), 
+                        item.Value<string>("id"), 
                         context, 
                         continueOnNoMatch: false);
                 }

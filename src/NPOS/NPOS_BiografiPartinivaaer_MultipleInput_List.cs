@@ -39,12 +39,10 @@ namespace Garmezo.Preutfylling.NPOS
         {
             Log = LogManager.GetLogger<GarmezoBiografiPartinivaaerMultipleInputPrefill>();
             _biografiHjelper = new BiografiHjelper();
-            _biografiHjelper = new BiografiHjelper();
-            DateTime timeStart = System.DateTime.Now;
-            Task cacheTask = _biografiHjelper.HentOgCacheNposBiografiHjelplister();
-            if (cacheTask.GetAwaiter().IsCompleted)
+            DateTime timeStart = DateTime.Now;
+            if (_biografiHjelper.HentOgCacheNposBiografiHjelplister().GetAwaiter().IsCompleted)
             {
-                TimeSpan timeElapsed = System.DateTime.Now - timeStart;
+                TimeSpan timeElapsed = DateTime.Now - timeStart;
                 Log.Info($"Kjørt Hjelplister cache oppdatering/refreshing on partinivaaer list, seconds elapsed: {timeElapsed.TotalSeconds}");
             }
         }
@@ -61,15 +59,15 @@ namespace Garmezo.Preutfylling.NPOS
             JToken partinivaaer = await _biografiHjelper.GetPartiNivaaer();
             if (partinivaaer == null)
                 return;
-            foreach (var p in partinivaaer)
+            foreach (var item in partinivaaer)
             {
-                if(!string.IsNullOrEmpty(p.Value<string>("nivaa")) 
-                   && !string.IsNullOrEmpty(p.Value<string>("id")))
+                if(!string.IsNullOrEmpty(item.Value<string>("nivaa")) 
+                   && !string.IsNullOrEmpty(item.Value<string>("id")))
                 {
                     AddOutputOption(
                         GarmezoBiografiPartinivaaerOutput.Nivaa, 
-                        p.Value<string>("nivaa"), 
-                        p.Value<string>("id"), 
+                        item.Value<string>("nivaa"), 
+                        item.Value<string>("id"), 
                         context, 
                         continueOnNoMatch: false);
                 }

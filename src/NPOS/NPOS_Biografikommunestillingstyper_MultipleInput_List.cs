@@ -39,11 +39,10 @@ namespace Garmezo.Preutfylling.NPOS
         {
             Log = LogManager.GetLogger<GarmezoBiografiKommunestillingstyperMultipleInputPrefill>();
             _biografiHjelper = new BiografiHjelper();
-            DateTime timeStart = System.DateTime.Now;
-            Task cacheTask = _biografiHjelper.HentOgCacheNposBiografiHjelplister();
-            if (cacheTask.GetAwaiter().IsCompleted)
+            DateTime timeStart = DateTime.Now;
+            if (_biografiHjelper.HentOgCacheNposBiografiHjelplister().GetAwaiter().IsCompleted)
             {
-                TimeSpan timeElapsed = System.DateTime.Now - timeStart;
+                TimeSpan timeElapsed = DateTime.Now - timeStart;
                 Log.Info($"Kjørt Hjelplister cache oppdatering/refreshing on Kommunestillingstyper, seconds elapsed: {timeElapsed.TotalSeconds}");
             }
         }

@@ -55,9 +55,9 @@ namespace Garmezo.Preutfylling.NPOS
 
             var responseObj = await GetNposPersonalia(context, userId, innloggetBrukerIdType);
             
-            var adresser = responseObj?.GetValue("paaroerende");
-            if (adresser == null) return;
-            foreach (var item in adresser)
+            var paaroerende = responseObj?.GetValue("paaroerende");
+            if (paaroerende == null) return;
+            foreach (var item in paaroerende)
             {
                 var row = AddRow(PrefillOutputData.Paaroerende, context);
                 if (row == null) continue;
@@ -77,7 +77,7 @@ namespace Garmezo.Preutfylling.NPOS
                 row.SetInitialState(context.Model);
             }
 
-            Log.Debug($"Trigger() slutt - Count: {adresser.ToList().Count.ToString()}");
+            Log.Debug($"Trigger() slutt - Count: {paaroerende.ToList().Count.ToString()}");
         }
 
 

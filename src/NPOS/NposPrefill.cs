@@ -46,12 +46,12 @@ namespace Garmezo.Preutfylling.NPOS
                 Log.Debug("Kaller: " + apiUrl);
                 using (var httpClient = new HttpClient())
                 {
-                    var now = DateTime.Now;
+                    var startTime = DateTime.Now;
                     httpClient.DefaultRequestHeaders.Add("X-Requested-By", "eDocument");
                     httpClient.DefaultRequestHeaders.Add("User-Agent", "Mozilla/5.0 (Windows NT 6.1; Win64; x64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/58.0.3029.110 Safari/537.36");
 
                     var response = await httpClient.GetStringAsync(new Uri(apiUrl));
-                    var elapsed = DateTime.Now - now;
+                    var elapsed = DateTime.Now - startTime;
 
                     var responseObj = JObject.Parse(response);
 
