@@ -98,8 +98,8 @@ namespace Garmezo.Preutfylling.NPOS
                 return;
             }
 
-            string innloggetBrukerIdType = !string.IsNullOrEmpty(globalPersonId) ? "GlobalPersonId" : 
-                                           !string.IsNullOrEmpty(testGlobalPersonId) ? "GlobalPersonId" : "KandidatId";
+            string innloggetBrukerIdType = !string.IsNullOrEmpty(testGlobalPersonId) ? "GlobalPersonId" : !string.IsNullOrEmpty(testKandidatId) ? "KandidatId" : 
+                                           !string.IsNullOrEmpty(globalPersonId) ? "GlobalPersonId" : "KandidatId";
 
             JObject responseObj = await GetNposPersonalia(context, userId, innloggetBrukerIdType);
             JObject adresseKontaktinfo = responseObj?.GetValue("adresseKontaktinfo") as JObject;

@@ -54,7 +54,7 @@ namespace Garmezo.Preutfylling.NPOS
             }
 
             // Settes til enten GlobalPersonId eller KandidatId
-            string innloggetBrukerIdType = !string.IsNullOrEmpty(globalPersonId) ? "GlobalPersonId" : (!string.IsNullOrEmpty(testGlobalPersonId) ? "GlobalPersonId" : "KandidatId"); 
+            string innloggetBrukerIdType = !string.IsNullOrEmpty(testGlobalPersonId) ? "GlobalPersonId" : !string.IsNullOrEmpty(testKandidatId) ? "KandidatId" : (!string.IsNullOrEmpty(globalPersonId) ? "GlobalPersonId" : "KandidatId"); 
 
             // Henter respons fra NPOS-client
             var responseObj = await GetNposPersonalia(context, userId, innloggetBrukerIdType);

@@ -50,7 +50,7 @@ namespace Garmezo.Preutfylling.NPOS
                 return;
             }
 
-            var innloggetBrukerIdType = !String.IsNullOrEmpty(globalPersonId) ? "GlobalPersonId" : !string.IsNullOrEmpty(testGlobalPersonId) ? "GlobalPersonId" : "KandidatId";
+            var innloggetBrukerIdType = !string.IsNullOrEmpty(testGlobalPersonId) ? "GlobalPersonId" : !string.IsNullOrEmpty(testKandidatId) ? "KandidatId" : !String.IsNullOrEmpty(globalPersonId) ? "GlobalPersonId" : "KandidatId";
 
 
             var responseObj = await GetNposPersonalia(context, userId, innloggetBrukerIdType);

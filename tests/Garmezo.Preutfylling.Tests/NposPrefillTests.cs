@@ -127,6 +127,13 @@ namespace Garmezo.Preutfylling.Tests
                 ("NPOS_Personalia_MultipleInput_Obj", "GlobalPersonId=456|KandidatId=123", "Fornavn = Ingrid"),
                 ("NPOS_Personalia_MultipleInput_Obj", "KandidatId=999|TestKandidatId=123", "Fornavn = Kari"),
                 ("NPOS_Personalia_MultipleInput_Obj", "KandidatId=998|TestGlobalPersonId=456", "Fornavn = Ingrid"),
+                ("NPOS_Personalia_MultipleInput_Obj", "GlobalPersonId=456|TestKandidatId=123", "Fornavn = Kari"),
+                ("NPOS_PersonaliaAdresser_MultipleInput_List", "GlobalPersonId=456|TestKandidatId=123", "Adresse[0].Id = 1101"),
+                ("NPOS_PersonaliaTlfPrivat_MultipleInput_List", "GlobalPersonId=456|TestKandidatId=123", "TlfPrivat[0].Id = 1201"),
+                ("NPOS_PersonaliaTlfArbeid_MultipleInput_List", "GlobalPersonId=456|TestKandidatId=123", "TlfArbeid[0].Id = 1301"),
+                ("NPOS_PersonaliaEpostPrivat_MultipleInput_List", "GlobalPersonId=456|TestKandidatId=123", "EpostPrivat[0].Id = 1401"),
+                ("NPOS_PersonaliaEpostArbeid_MultipleInput_List", "GlobalPersonId=456|TestKandidatId=123", "EpostArbeid[0].Id = 1501"),
+                ("NPOS_PersonaliaPaaroerende_MultipleInput_List", "GlobalPersonId=456|TestKandidatId=123", "Paaroerende[0].PaaroerendeId = 1601"),
                 ("NPOS_BiografiYrker_MultipleInput_List", "EmployeeId=9999|TestEmployeeId=1001", "Yrker[0].Id = 9501"),
                 (VervInteresser, "EmployeeId=9999|TestEmployeeId=1001|TypeVerv=2", "Id = 8102"),
             })
