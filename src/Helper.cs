@@ -15,24 +15,24 @@ namespace Garmezo.Preutfylling
             string ldapUsername = Properties.Settings.Default.ldapUsername;
             string ldapPassword = Properties.Settings.Default.ldapPassword;
 
-            var de = new DirectoryEntry(ldapServerPath)
+            using (var de = new DirectoryEntry(ldapServerPath)
             {
                 Username = ldapUsername,
                 Password = ldapPassword
-            };
-
-            var deSearch = new DirectorySearcher(de)
+            })
+            using (var deSearch = new DirectorySearcher(de)
             {
                 Filter = "(sAMAccountName=" + EscapeLdapFilterValue(initials) + ")"
-            };
-
-            SearchResult res = deSearch.FindOne();
-
-            if (res != null && res.Properties.Contains("employeeId"))
+            })
             {
-                return res.Properties["employeeId"][0].ToString();
+                SearchResult res = deSearch.FindOne();
+
+                if (res != null && res.Properties.Contains("employeeId"))
+                {
+                    return res.Properties["employeeId"][0].ToString();
+                }
+                return null;
             }
-            return null;
         }
 
         private static string EscapeLdapFilterValue(string value)

@@ -85,14 +85,17 @@ namespace Garmezo.Preutfylling
                 Uri scopeUri = new Uri(this.Url);
                 string scopeUrl = scopeUri.Scheme + "://" + scopeUri.Host;
 
-                var certificate = new X509Certificate2(certificatePath, certificatePassword);
-                var confidentialClientApplication = ConfidentialClientApplicationBuilder
-                    .Create(clientId)
-                    .WithCertificate(certificate)
-                    .WithAuthority(new Uri(authority), true)
-                    .Build();
+                AuthenticationResult authResult;
+                using (var certificate = new X509Certificate2(certificatePath, certificatePassword))
+                {
+                    var confidentialClientApplication = ConfidentialClientApplicationBuilder
+                        .Create(clientId)
+                        .WithCertificate(certificate)
+                        .WithAuthority(new Uri(authority), true)
+                        .Build();
 
-                var authResult = confidentialClientApplication.AcquireTokenForClient(new[] { scopeUrl + "/.default" }).ExecuteAsync().Result;
+                    authResult = confidentialClientApplication.AcquireTokenForClient(new[] { scopeUrl + "/.default" }).ExecuteAsync().Result;
+                }
 
                 #endregion
 
@@ -161,14 +164,14 @@ namespace Garmezo.Preutfylling
             }
             catch (ServerException ex)
             {
-                Log.Error("Skjema {FilenamePattern} ikke lagret i SharePointOnline " + ex.Message, ex);
+                Log.Error($"Skjema {FilenamePattern} ikke lagret i SharePointOnline " + ex.Message, ex);
                 SendEmail("Skjema " + FilenamePattern + " ikke lagret i SharePointOnline " + ex.Message, pdfBinary);
 
                 return Result.Failed("Skjema " + FilenamePattern + " ikke lagret i SharePointOnline : " + ex.Message);
             }
             catch (Exception ex)
             {
-                Log.Error("Skjema {FilenamePattern} ikke lagret i SharePointOnline " + ex.Message, ex);
+                Log.Error($"Skjema {FilenamePattern} ikke lagret i SharePointOnline " + ex.Message, ex);
                 SendEmail("Skjema " + FilenamePattern + " ikke lagret i SharePointOnline " + ex.Message, pdfBinary);
 
                 return Result.Failed("Skjema " + FilenamePattern + " ikke lagret i SharePointOnline : " + ex.Message);
@@ -193,20 +196,23 @@ namespace Garmezo.Preutfylling
         {
             string from = "noreply@org.example";
 
-            System.Net.Mail.MailMessage msg = new MailMessage(from, Mottaker, "Fra skjema", message);
-
-            if (pdfBinary != null)
+            using (System.Net.Mail.MailMessage msg = new MailMessage(from, Mottaker, "Fra skjema", message))
             {
-                System.Net.Mail.Attachment a = new System.Net.Mail.Attachment(new MemoryStream(pdfBinary), "test.pdf", "application/octet-stream");
+                if (pdfBinary != null)
+                {
+                    System.Net.Mail.Attachment a = new System.Net.Mail.Attachment(new MemoryStream(pdfBinary), "test.pdf", "application/octet-stream");
 
-                msg.Attachments.Add(a);
+                    msg.Attachments.Add(a);
+                }
+
+                using (SmtpClient client = new SmtpClient(Settings.Default.smtpHost))
+                {
+                    client.UseDefaultCredentials = false;
+                    client.Credentials = new NetworkCredential(Settings.Default.smtpUsername, Settings.Default.smtpPassword);
+
+                    client.Send(msg);
+                }
             }
-
-            SmtpClient client = new SmtpClient(Settings.Default.smtpHost);
-            client.UseDefaultCredentials = false;
-            client.Credentials = new NetworkCredential(Settings.Default.smtpUsername, Settings.Default.smtpPassword);
-
-            client.Send(msg);
         }
         private string GetPathfromXML(string path, XmlDocument doc)
         {
